@@ -61,9 +61,13 @@ public class AdmobRewardedAds : MonoBehaviour {
     }
 
     public void CallAdmobReward() {
-        // If no ad has loaded yet, nothing is shown and no reward or failure callback follows.
+        // If no ad has loaded yet, nothing is shown and no reward or failure callback follows, but
+        // a new load is started, as one that failed is not requested again.
         if (this.rewardBasedVideo.IsLoaded()) {
             this.rewardBasedVideo.Show();
+        }
+        else {
+            this.RequestRewardBasedVideo();
         }
     }
 

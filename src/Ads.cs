@@ -116,8 +116,12 @@ public class Ads : MonoBehaviour {
 
     public void RequestInterstitial()
     {
-        // Each call replaces the previous interstitial. ShowInterstitial needs this to have been
-        // called before it.
+        // Each call destroys and replaces the previous interstitial. ShowInterstitial needs this to
+        // have been called before it.
+        if (interstial != null)
+        {
+            interstial.Destroy();
+        }
         interstial = new InterstitialAd(admobAdsId);
         AdRequest request = new AdRequest.Builder().Build();
         interstial.LoadAd(request);
@@ -134,6 +138,10 @@ public class Ads : MonoBehaviour {
 
     public void RequestExtraInter()
     {
+        if (extraInterstitial != null)
+        {
+            extraInterstitial.Destroy();
+        }
         extraInterstitial = new InterstitialAd(admobExtraAdsId);
         AdRequest request = new AdRequest.Builder().Build();
         extraInterstitial.LoadAd(request);

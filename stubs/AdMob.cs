@@ -1,6 +1,7 @@
 // Stand-in for the AdMob plugin (namespace GoogleMobileAds.Api), not the real SDK: no network and no
-// ad is drawn. Ads load at once; showing one writes a line to the console, and a shown rewarded video
-// plays to its reward, its events coming on the next frame.
+// ad is drawn. Ads load at once, but a rewarded video fails to while a test sets it offline; showing
+// one writes a line to the console, and a shown rewarded video plays to its reward, its events coming
+// on the next frame.
 using System;
 using UnityEngine;
 
@@ -50,6 +51,8 @@ namespace GoogleMobileAds.Api
             loaded = false;
             Console.WriteLine( "interstitial shown: " + adUnitId );
         }
+
+        public void Destroy() { loaded = false; }
     }
 
     public class AdFailedToLoadEventArgs : EventArgs
@@ -67,6 +70,11 @@ namespace GoogleMobileAds.Api
     {
         public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
+        /// <summary>
+        /// Set by a test: loads fail, as with no network.
+        /// </summary>
+        public static bool offline;
+
         private bool loaded;
 
         public event EventHandler<EventArgs> OnAdLoaded;
@@ -79,6 +87,11 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd( AdRequest request, string adUnitId )
         {
+            if( offline )
+            {
+                OnAdFailedToLoad?.Invoke( this, new AdFailedToLoadEventArgs { Message = "Network Error" } );
+                return;
+            }
             loaded = true;
             OnAdLoaded?.Invoke( this, EventArgs.Empty );
         }

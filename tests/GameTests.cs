@@ -203,12 +203,20 @@ public class GameTests
         Assert.Equal( "banner shown", LastBanner() );
         Assert.Equal( 2, Common.GetInt( Common.KEY_REWARD_COUNT ) );
 
+        // With no network the next video, loaded when this one closes, fails; a later odd call loads
+        // one again, for the call after it.
         Common.SetInt( Common.KEY_REWARD_COUNT, 1 );
         Host.Launch();
+        GoogleMobileAds.Api.RewardBasedVideoAd.offline = true;
         Do( "click BtnHintClick", "click BtnReward" );
+        GoogleMobileAds.Api.RewardBasedVideoAd.offline = false;
         Assert.Contains( "rewarded video shown (AdMob)", output.ToString() );
         Assert.Equal( Expected( 20, k => k == 0 ? "S" : k.ToString() ), Host.Board() );
         Assert.Equal( 3, Common.GetInt( Common.KEY_REWARD_COUNT ) );
+        Do( "click BtnHintClick", "click BtnReward" );
+        Common.SetInt( Common.KEY_REWARD_COUNT, 3 );
+        Do( "click BtnReward" );
+        Assert.Equal( 2, output.ToString().Split( "rewarded video shown (AdMob)" ).Length - 1 );
     }
 
     [Fact]
